@@ -395,8 +395,7 @@ public void SendMemory (string app, string table, string log, string comPortName
 		
 			if (CurrentButton == IDC_FILE_TO_HH)
 			    {
-				FilesToMemory();
-				OM_SetTime();
+				if (FilesToMemory()) OM_SetTime();
 				}
 			else if (CurrentButton == IDC_HH_TO_FILE) 
 				{
@@ -777,10 +776,12 @@ public void SaveDataFromHhr()
 	}
 }
 
-public void FilesToMemory() 
+public bool FilesToMemory() 
 	{
 	
     Stream sapp; byte[] FILL_CHAR_LINE_TEMP = new byte[45];
+	
+	for (int m = 0; m < Memory.Length; m++) Memory[m] = 0xFF;	// mirror of the erased eeprom
 	
 	try //open file application and save in memory
 	{
@@ -788,7 +789,7 @@ public void FilesToMemory()
 	int appSize = sapp.Read(Memory,0,Memory.Length);
 	sapp.Close();
 	}
-	catch {CloseTransmit("App file can not be opened!"); return;}
+	catch {CloseTransmit("App file can not be opened!"); return false;}
 				
 			
 ushort CNT_CHAR;
@@ -808,7 +809,7 @@ if (fTable != null && fTable != "")
    try {	
 	myStream = new StreamReader(fTable);
 	}
-	catch {CloseTransmit("Table file can not be opened!"); return;}
+	catch {CloseTransmit("Table file can not be opened!"); return false;}
 	{
 		while((Line = myStream.ReadLine()) != null )
 		{  
@@ -850,7 +851,7 @@ if (fTable != null && fTable != "")
 		try {	
 		      myStream = new StreamReader(fLog);
 		}
-		catch {CloseTransmit("Log file can not be opened!");return;}
+		catch {CloseTransmit("Log file can not be opened!");return false;}
 		
 		{
 		    while((Line = myStream.ReadLine()) != null )
@@ -884,7 +885,7 @@ if (fTable != null && fTable != "")
 		myStream.Close();
 		}
 		}
-		
+		return true;
 	}
 	
 public void CloseTransmit(string mess)
