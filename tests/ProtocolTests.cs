@@ -23,12 +23,12 @@ namespace HHRMobile_000.Tests
             Directory.Delete(dir, true);
         }
 
-        string File(string name) { return Path.Combine(dir, name); }
+        string TempFile(string name) { return Path.Combine(dir, name); }
 
         string StartTerminal(string type)
         {
             string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/hhr_terminal.py");
-            var p = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" --type " + type + " --eeprom \"" + File("eeprom.bin") + "\"")
+            var p = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" --type " + type + " --eeprom \"" + TempFile("eeprom.bin") + "\"")
                 { UseShellExecute = false, RedirectStandardOutput = true });
             terminals.Add(p);
             return p.StandardOutput.ReadLine();
@@ -81,15 +81,15 @@ namespace HHRMobile_000.Tests
         {
             string port = StartTerminal("5");
             byte[] app = App();
-            System.IO.File.WriteAllBytes(File("app.bin"), app);
-            System.IO.File.WriteAllText(File("table.txt"), "ab;12\r\n\r\nxyz;345\r\n");
-            System.IO.File.WriteAllText(File("log.txt"), "l1;9\r\nl2;88\r\n");
+            File.WriteAllBytes(TempFile("app.bin"), app);
+            File.WriteAllText(TempFile("table.txt"), "ab;12\r\n\r\nxyz;345\r\n");
+            File.WriteAllText(TempFile("log.txt"), "l1;9\r\nl2;88\r\n");
             var protocol = new HHRProtocol();
 
             Assert.Equal("Sendig data OK!", Transfer(protocol, () =>
-                protocol.SendMemory(File("app.bin"), File("table.txt"), File("log.txt"), port, 115200)));
+                protocol.SendMemory(TempFile("app.bin"), TempFile("table.txt"), TempFile("log.txt"), port, 115200)));
 
-            byte[] eeprom = System.IO.File.ReadAllBytes(File("eeprom.bin"));
+            byte[] eeprom = File.ReadAllBytes(TempFile("eeprom.bin"));
             Assert.Equal(MemoryEnd, eeprom.Length);
             for (int i = 64; i < DataBase; i++) Assert.Equal(app[i], eeprom[i]);
             byte[] table = Padded("ab", 8, "12", 5, "xyz", 8, "345", 5);
@@ -98,31 +98,38 @@ namespace HHRMobile_000.Tests
             for (int i = DataBase + table.Length; i < MemoryEnd - 20; i++) Assert.Equal(0xFF, eeprom[i]);
 
             Assert.Equal("Data saved successfully!", Transfer(protocol, () =>
-                protocol.ReadMemory("", File("back.txt"), File("back_log.txt"), port, 115200)));
+                protocol.ReadMemory("", TempFile("back.txt"), TempFile("back_log.txt"), port, 115200)));
 
-            Assert.Equal("ab;12\r\nxyz;345\r\n", System.IO.File.ReadAllText(File("back.txt")));
-            Assert.Equal("l1;9\r\nl2;88\r\n", System.IO.File.ReadAllText(File("back_log.txt")));
-            Assert.Equal("G1 entry\r\nG2\r\n", System.IO.File.ReadAllText(File("global out.txt")));
+            Assert.Equal("ab;12\r\nxyz;345\r\n", File.ReadAllText(TempFile("back.txt")));
+            Assert.Equal("l1;9\r\nl2;88\r\n", File.ReadAllText(TempFile("back_log.txt")));
+            Assert.Equal("G1 entry\r\nG2\r\n", File.ReadAllText(TempFile("global out.txt")));
         }
 
         [Fact]
         public void TransferErrorsEndWithTheirMessage()
         {
-            System.IO.File.WriteAllBytes(File("app.bin"), App());
+            File.WriteAllBytes(TempFile("app.bin"), App());
             var protocol = new HHRProtocol();
 
-            string missing = File("no-such-port");
+            string missing = TempFile("no-such-port");
             string reason = null;
             try { new System.IO.Ports.SerialPort(missing).Open(); } catch (Exception e) { reason = e.Message; }
-            Assert.Equal(reason, Transfer(protocol, () => protocol.SendMemory(File("app.bin"), "", "", missing, 115200)));
+            Assert.Equal(reason, Transfer(protocol, () => protocol.SendMemory(TempFile("app.bin"), "", "", missing, 115200)));
 
             string port = StartTerminal("5");
             Assert.Equal("Table file can not be opened!", Transfer(protocol, () =>
-                protocol.SendMemory(File("app.bin"), File("none.txt"), "", port, 115200)));
+                protocol.SendMemory(TempFile("app.bin"), TempFile("none.txt"), "", port, 115200)));
+
+            Assert.Equal("Files can not be saved!", Transfer(protocol, () =>
+                protocol.ReadMemory("", TempFile("none/back.txt"), TempFile("none/back_log.txt"), port, 115200)));
+
+            Process.Start("kill", "-STOP " + terminals[0].Id).WaitForExit();
+            Assert.Equal("Communication error!\nCheck power, cables, drivers or port settings!", Transfer(protocol, () =>
+                protocol.ReadMemory("", TempFile("back.txt"), TempFile("back_log.txt"), port, 115200)));
 
             port = StartTerminal("7");
             Assert.Equal("Incompatible version of HHR!", Transfer(protocol, () =>
-                protocol.ReadMemory("", File("back.txt"), File("back_log.txt"), port, 115200)));
+                protocol.ReadMemory("", TempFile("back.txt"), TempFile("back_log.txt"), port, 115200)));
         }
     }
 }
