@@ -4,6 +4,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
+// The form test changes the process's working folder, which a terminal started meanwhile would inherit.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace HHRMobile_000.Tests
 {
     // The main window's settings job; runs under Xvfb as the README's test command does.
