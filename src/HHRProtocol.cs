@@ -639,10 +639,11 @@ public void SaveDataFromHhr()
 	FILL_CHAR = Memory[164];
 	DATA_BASE_START_ADDRESS = Memory[84] + (Memory[85] * 256) + (Memory[86] * 65536) + (Memory[87] * 16777216);
 	
+	FileStream fileStream = null;
 	try
 	{
 		DATA_BASE_TMP_ADDRESS = DATA_BASE_START_ADDRESS;
-		FileStream fileStream = new FileStream(fTable, FileMode.Create);
+		fileStream = new FileStream(fTable, FileMode.Create);
 		BinaryWriter binaryFile = new BinaryWriter(fileStream);
 
 		for (i= 0; i < Memory[166]; i++)	// read database characters
@@ -772,6 +773,7 @@ public void SaveDataFromHhr()
 	}
 	catch
 	{
+	 if (fileStream != null) fileStream.Close();
 	 CloseTransmit("Files can not be saved!");
 	}
 }
@@ -800,6 +802,7 @@ char[] Delim = new Char[]{(char)Memory[164]};
 		DATA_BASE_START_ADDRESS = Memory[84] + (Memory[85] * 256) + (Memory[86] * 65536) + (Memory[87] * 16777216);
 		CNT_CHAR = Memory[166];
 		for (i=0; i < CNT_CHAR; i++) FILL_CHAR_LINE_TEMP[i] = Memory[179 + (i*62)+13];
+		CHAR_LENGTH_TOTAL = 0; for (i=0; i < CNT_CHAR; i++) CHAR_LENGTH_TOTAL += FILL_CHAR_LINE_TEMP[i];
 DataBaseEndAddres = DATA_BASE_START_ADDRESS;
 LogStartAddress = MemoryEnd;
 
@@ -810,10 +813,12 @@ if (fTable != null && fTable != "")
 	myStream = new StreamReader(fTable);
 	}
 	catch {CloseTransmit("Table file can not be opened!"); return false;}
+	using (myStream)
 	{
 		while((Line = myStream.ReadLine()) != null )
 		{  
-		    Line.Trim(); if (Line.Length == 0) continue;
+		    if (Line.Trim().Length == 0) continue;
+		    if ((DATA_BASE_START_ADDRESS + CHAR_LENGTH_TOTAL) > MemoryEnd) {CloseTransmit("Table file is too big for HHR memory!"); return false;}
 		
 		    string[] cLine = Line.Split(Delim);
 		    for (i=0; i < CNT_CHAR; i++)
@@ -853,10 +858,11 @@ if (fTable != null && fTable != "")
 		}
 		catch {CloseTransmit("Log file can not be opened!");return false;}
 		
+		using (myStream)
 		{
 		    while((Line = myStream.ReadLine()) != null )
 		 {  
-		    Line.Trim(); if (Line.Length == 0) continue;
+		    if (Line.Trim().Length == 0) continue;
 		    string[] cLine = Line.Split(Delim);
 		    DATA_BASE_START_ADDRESS -= CHAR_LENGTH_TOTAL;
 		    if ((DataBaseEndAddres + 28) > DATA_BASE_START_ADDRESS)
