@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using System.IO;
 
 namespace HHRMobile_000 
@@ -492,7 +491,7 @@ public void OM_SetTime()
 		commMess[11] = (byte)d.Minute;
 		commMess[12] = (byte)d.Second;
 		
-		for (i= 8; i < 18; i++) commMess[info + i] = 0;
+		for (i= 8; i < renranixInfoLen_SET_TIME; i++) commMess[info + i] = 0;
 		
 		txdBufLength = ConvertBuf();
 		CommunicationCommand = communicationCommand_SET_TIME;
@@ -507,7 +506,7 @@ public void OM_DeleteExternEeprom()
 		commMess[desti] = NODE_ADDRESS_D;		//0
 		commMess[source] = NODE_ADDRESS_S;		//0xf8
 		commMess[msgType] = renranixMsgType_PC_INFO_MSG;  // 02
-		commMess[infoLen] = renranixInfoLen_REQUEST_SYSTEM_PARAMETERS; //01h.
+		commMess[infoLen] = renranixInfoLen_DEL_EXTERN_EEPROM; //01h.
 		commMess[frameIndex] = 0;		
 		commMess[info] = renranixInfoMsg_DEL_EXTERN_EEPROM;
 
@@ -568,8 +567,8 @@ public int CheckComingMessage()
 		 
 		 if (index < 2) return (-1);
 		 if (loc_BCC !=  commMess[index - 2] ) return (-1);
-		 if (commMess[0] != NODE_ADDRESS_S) return -2; 
-		 if ((commMess[3]+7) != index) return -3; 
+		 if (commMess[desti] != NODE_ADDRESS_S) return -2; 
+		 if ((commMess[infoLen]+7) != index) return -3; 
 		 
 		return 0; //all received fine   
     }
@@ -582,7 +581,7 @@ public int ConvertBuf()
 		byte length;
 		byte BCC =0; //check sum
 		
-		length = (byte) (commMess[3] + 5);
+		length = (byte) (commMess[infoLen] + 5);
 		txdBuf[0] = byteStuff_BOF;
 		j=1;
 		for (i=0; i < length; i++) 
@@ -788,7 +787,7 @@ public bool FilesToMemory()
 	try //open file application and save in memory
 	{
 	sapp = File.OpenRead(fApp);
-	int appSize = sapp.Read(Memory,0,Memory.Length);
+	sapp.Read(Memory,0,Memory.Length);
 	sapp.Close();
 	}
 	catch {CloseTransmit("App file can not be opened!"); return false;}
