@@ -11,7 +11,7 @@ internal class HHRComPort
 	private SerialPort port;
 	private Thread reader;
 	
-	public delegate void ReceiveDataEventHandler(byte[] data, int err);	// err: count of bytes, -1 on error
+	public delegate void ReceiveDataEventHandler(byte[] data, int count);	// count of bytes, -1 on error
 	public event ReceiveDataEventHandler ReceiveData;
 	
 public string hhrOpen(string portName, int bautRate)	// null when opened, else the reason

@@ -234,13 +234,13 @@ public void SendMemory (string app, string table, string log, string comPortName
 	}
     
 	
-	public void ComingData(byte[] data, int err)
+	public void ComingData(byte[] data, int count)
 	{
-		if (err == -1) 
+		if (count == -1) 
 		{
 			CloseTransmit("Reading error!");
 		}
-		for (int i = 0; i < err; i++)
+		for (int i = 0; i < count; i++)
 		{
 		   byte ch = data[i];
 		   if (rxdBufIndex >= rxdBuf.Length) 
@@ -266,7 +266,7 @@ public void SendMemory (string app, string table, string log, string comPortName
 					break;
 					
 			   case renranixMsgType_ACKNOWLEDGE:		
-					SendNextDate();
+					SendNextData();
 					break;
 					
 			   case renranixMsgType_NOT_ACKNOWLEDGE:   
@@ -293,7 +293,7 @@ public void SendMemory (string app, string table, string log, string comPortName
 			   }
 	}
 	
-	public void SendNextDate()
+	public void SendNextData()
 	{
 		if (CommunicationCommand == communicationCommand_DOWNLOAD_EEPROM)
 		    {
@@ -523,15 +523,15 @@ public int CheckComingMessage()
 		byte loc_BCC = 0;
 		bool byte_STUFF = false;
 		bool msg_FOUND = false;
-		byte bytes;
+		byte ch;
 		short index = 0;
 		int i;
 		
 		
 		for (i = 0; i < rxdBuf.Length; i++)
 		{
-			bytes = rxdBuf[i];				
-			switch (bytes) 
+			ch = rxdBuf[i];				
+			switch (ch) 
 			{
 				case byteStuff_ESC : 
 				     byte_STUFF = true; 
@@ -540,7 +540,7 @@ public int CheckComingMessage()
 				case byteStuff_EOF : 
 				     if (index < 1) return (-1);
 				     loc_BCC -= commMess[index-1];
-				     commMess[index] = bytes;
+				     commMess[index] = ch;
 				     index++; msg_FOUND = true; 
 				     break;
 				     
@@ -552,13 +552,13 @@ public int CheckComingMessage()
 				     if (byte_STUFF) 
 				        {
 				        byte_STUFF = false; 
-					    loc_BCC += (byte)(bytes ^ 0x20); 
-					    commMess[index] = (byte)(bytes ^ 0x20);
+					    loc_BCC += (byte)(ch ^ 0x20); 
+					    commMess[index] = (byte)(ch ^ 0x20);
 					    }
 				     else 
 				        { 
-					    loc_BCC += bytes; 
-					    commMess[index] = bytes; 
+					    loc_BCC += ch; 
+					    commMess[index] = ch; 
 					    }
 				    index++; break;
 			   }
@@ -626,7 +626,7 @@ public int ConvertBuf()
 	
 public void SaveDataFromHhr() 
 	{
-	byte FILL_CHAR, datum,  valtelio; 
+	byte FILL_CHAR, datum,  pendingDelims; 
 	int  DATA_BASE_START_ADDRESS, i, j;
 	int  k, DATA_BASE_TMP_ADDRESS;
 	byte CNT_CHAR = 0;
@@ -654,7 +654,7 @@ public void SaveDataFromHhr()
 		// read database from HHR and save in file
 		for(bool break2 = false; !break2; )
 		{		    
-			valtelio = 0;
+			pendingDelims = 0;
 			for (i=0; i < Memory[166]; i++)
 			{
 				if ((DATA_BASE_TMP_ADDRESS + CHAR_LINE_COUNTER_LIST[i]) > MemoryEnd) 
@@ -673,11 +673,11 @@ public void SaveDataFromHhr()
 				
 				if ((j>0) && !(break2))
 				{
-					for (; valtelio > 0; valtelio--) binaryFile.Write(FILL_CHAR);
+					for (; pendingDelims > 0; pendingDelims--) binaryFile.Write(FILL_CHAR);
 					
 					binaryFile.Write(CHAR_LINE_TEMP_BUFFER,0,j);
 				}
-				valtelio++;
+				pendingDelims++;
 				DATA_BASE_TMP_ADDRESS += CHAR_LINE_COUNTER_LIST[i];
 				if (break2) break;
 			}
@@ -709,7 +709,7 @@ public void SaveDataFromHhr()
 			DATA_BASE_START_ADDRESS = MemoryEnd - (CHAR_LENGTH_TOTAL);
 			for(bool break2 = (DATA_BASE_TMP_ADDRESS > DATA_BASE_START_ADDRESS); !break2; )
 			{
-				 valtelio = 0;
+				 pendingDelims = 0;
 				 
 				for (i=0; i<j; i++)
 				{
@@ -723,11 +723,11 @@ public void SaveDataFromHhr()
 					
 					if ((k > 0) && !(break2))
 					{
-						for (; valtelio > 0; valtelio--) binaryFile.Write(FILL_CHAR);
+						for (; pendingDelims > 0; pendingDelims--) binaryFile.Write(FILL_CHAR);
 
 						binaryFile.Write(CHAR_LINE_TEMP_BUFFER,0,k);
 					}
-					valtelio++;
+					pendingDelims++;
 					DATA_BASE_START_ADDRESS += CHAR_LINE_COUNTER_LIST[i];
 					if (break2) break;
 				}
@@ -780,7 +780,7 @@ public void SaveDataFromHhr()
 public bool FilesToMemory() 
 	{
 	
-    Stream sapp; byte[] FILL_CHAR_LINE_TEMP = new byte[45];
+    Stream sapp; byte[] CHAR_LINE_COUNTER_LIST = new byte[45];
 	
 	for (int m = 0; m < Memory.Length; m++) Memory[m] = 0xFF;	// mirror of the erased eeprom
 	
@@ -800,8 +800,8 @@ char[] Delim = new Char[]{(char)Memory[164]};
 		
 		DATA_BASE_START_ADDRESS = Memory[84] + (Memory[85] * 256) + (Memory[86] * 65536) + (Memory[87] * 16777216);
 		CNT_CHAR = Memory[166];
-		for (i=0; i < CNT_CHAR; i++) FILL_CHAR_LINE_TEMP[i] = Memory[179 + (i*62)+13];
-		CHAR_LENGTH_TOTAL = 0; for (i=0; i < CNT_CHAR; i++) CHAR_LENGTH_TOTAL += FILL_CHAR_LINE_TEMP[i];
+		for (i=0; i < CNT_CHAR; i++) CHAR_LINE_COUNTER_LIST[i] = Memory[179 + (i*62)+13];
+		CHAR_LENGTH_TOTAL = 0; for (i=0; i < CNT_CHAR; i++) CHAR_LENGTH_TOTAL += CHAR_LINE_COUNTER_LIST[i];
 DataBaseEndAddres = DATA_BASE_START_ADDRESS;
 LogStartAddress = MemoryEnd;
 
@@ -825,13 +825,13 @@ if (fTable != null && fTable != "")
 			  if (i < cLine.Length)
 		             {
 			          string mLine = cLine[i];
-			          for (j=0; j < FILL_CHAR_LINE_TEMP[i]; j++)
+			          for (j=0; j < CHAR_LINE_COUNTER_LIST[i]; j++)
 			          {
 				         if (j < mLine.Length) Memory[DATA_BASE_START_ADDRESS++] = (byte)mLine[j];
 				         else Memory[DATA_BASE_START_ADDRESS++] = 0x0;
 			          }
 			     }
-			  else for (k = 0; k < FILL_CHAR_LINE_TEMP[i]; k++) Memory[DATA_BASE_START_ADDRESS++] = 0x0;
+			  else for (k = 0; k < CHAR_LINE_COUNTER_LIST[i]; k++) Memory[DATA_BASE_START_ADDRESS++] = 0x0;
 		    }
 		}
 		myStream.Close();
@@ -848,7 +848,7 @@ if (fTable != null && fTable != "")
 		for (i=0; i < CNT_CHAR; i++)
 			{
 				CHAR_LENGTH_TOTAL += Memory[DATA_BASE_START_ADDRESS + (i*62)+13];
-				FILL_CHAR_LINE_TEMP[i] = Memory[DATA_BASE_START_ADDRESS + (i*62)+13];
+				CHAR_LINE_COUNTER_LIST[i] = Memory[DATA_BASE_START_ADDRESS + (i*62)+13];
 			}
 		DATA_BASE_START_ADDRESS = MemoryEnd;
 		StreamReader myStream;
@@ -875,7 +875,7 @@ if (fTable != null && fTable != "")
 			     if (i < cLine.Length)
 		                {
 			             string mLine = cLine[i];
-			             for (j=0; j < FILL_CHAR_LINE_TEMP[i]; j++)
+			             for (j=0; j < CHAR_LINE_COUNTER_LIST[i]; j++)
 			                 {
 				              if (j < mLine.Length) 
 				                  Memory[DATA_BASE_START_ADDRESS + k1] = (byte)mLine[j];
@@ -883,7 +883,7 @@ if (fTable != null && fTable != "")
                                   k1++;
 			                 }
 			             }
-			     else for (k = 0; k < FILL_CHAR_LINE_TEMP[i]; k++) 
+			     else for (k = 0; k < CHAR_LINE_COUNTER_LIST[i]; k++) 
 			                       { Memory[DATA_BASE_START_ADDRESS + k1] = 0x0; k1++;}
 		        }
 		 }
