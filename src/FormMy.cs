@@ -205,9 +205,7 @@ namespace HHRMobile_000
         /// </summary>
         public void EndTransmitingD(String mess)
         {
-            EndTransmitingDelegate del = new EndTransmitingDelegate(EndTransmiting);
-            Object[] args = new Object[]{mess};                
-            this.Invoke(del, args);                
+            this.Invoke(new EndTransmitingDelegate(EndTransmiting), mess);
         }
         public void EndTransmiting(String mess)
         {
@@ -220,9 +218,7 @@ namespace HHRMobile_000
         /// </summary>
         public void ProgresBarD(Int32 max, Int32 value, Int32 add)
         {
-            ProgresBarDelegate del = new ProgresBarDelegate(ProgresBarMy);
-            Object[] args = new Object[] { max, value, add };
-            this.Invoke(del, args);
+            this.Invoke(new ProgresBarDelegate(ProgresBarMy), max, value, add);
         }
         private void ProgresBarMy(Int32 max, Int32 value, Int32 add)
         {
@@ -251,9 +247,9 @@ namespace HHRMobile_000
             buttonReceive.Enabled = true;
             comboBox_COM.Enabled = true;
             comboBox_BR.Enabled = true;
-            menuItem1.Enabled = true;
-            button1.Enabled = true;
-            button2.Enabled = true;
+            menuItemOpenFile.Enabled = true;
+            buttonCleanLog.Enabled = true;
+            buttonCleanTable.Enabled = true;
         }
         private void ideEnableFalse()
         {
@@ -261,19 +257,19 @@ namespace HHRMobile_000
             buttonReceive.Enabled = false;
             comboBox_COM.Enabled = false;
             comboBox_BR.Enabled = false;
-            menuItem1.Enabled = false;
-            button1.Enabled = false;
-            button2.Enabled = false;
+            menuItemOpenFile.Enabled = false;
+            buttonCleanLog.Enabled = false;
+            buttonCleanTable.Enabled = false;
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void buttonCleanTable_Click(object sender, EventArgs e)
         {
             stTable = null;
             textBoxTable.Text = stTable;
 
             WriteSetings();
         }
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonCleanLog_Click(object sender, EventArgs e)
         {
             stLog = null;
             textBoxLog.Text = stLog;
@@ -424,7 +420,7 @@ namespace HHRMobile_000
         {
             try
             {
-                Int32 stNumber = Int32.Parse(comboBox_BR.Text);
+                Int32.Parse(comboBox_BR.Text);
             }
             catch
             {
@@ -432,7 +428,7 @@ namespace HHRMobile_000
             }
         }
 
-        private void menuItem2_Click(object sender, EventArgs e)
+        private void menuItemAbout_Click(object sender, EventArgs e)
         {
             MessageBox.Show("HHR PDA Manager veresion:1.00\nExamplesoft S/A Copyright(C)2008\nCompilation Date: 10.16.2008 ", "HHR PDA Manager");
         }
@@ -454,40 +450,40 @@ namespace HHRMobile_000
         {
             ComponentResourceManager resources = new ComponentResourceManager(typeof(FormMy));
             this.mainMenu1 = new MainMenu();
-            this.menuItem1 = new MenuItem();
+            this.menuItemOpenFile = new MenuItem();
             this.menuItemApp = new MenuItem();
             this.menuItemTable = new MenuItem();
             this.menuItemLog = new MenuItem();
-            this.menuItem2 = new MenuItem();
+            this.menuItemAbout = new MenuItem();
             this.comboBox_COM = new ComboBox();
             this.progressBar1 = new ProgressBar();
             this.textBoxApp = new TextBox();
-            this.label1 = new Label();
-            this.label2 = new Label();
+            this.labelApp = new Label();
+            this.labelTable = new Label();
             this.textBoxTable = new TextBox();
-            this.label3 = new Label();
+            this.labelLog = new Label();
             this.textBoxLog = new TextBox();
-            this.label4 = new Label();
+            this.labelCOM = new Label();
             this.buttonSend = new Button();
             this.buttonReceive = new Button();
-            this.button1 = new Button();
-            this.button2 = new Button();
+            this.buttonCleanLog = new Button();
+            this.buttonCleanTable = new Button();
             this.labelAdd = new Label();
             this.comboBox_BR = new ComboBox();
-            this.label5 = new Label();
+            this.labelBR = new Label();
             this.SuspendLayout();
             // 
             // mainMenu1
             // 
-            this.mainMenu1.MenuItems.Add(this.menuItem1);
-            this.mainMenu1.MenuItems.Add(this.menuItem2);
+            this.mainMenu1.MenuItems.Add(this.menuItemOpenFile);
+            this.mainMenu1.MenuItems.Add(this.menuItemAbout);
             // 
-            // menuItem1
+            // menuItemOpenFile
             // 
-            this.menuItem1.MenuItems.Add(this.menuItemApp);
-            this.menuItem1.MenuItems.Add(this.menuItemTable);
-            this.menuItem1.MenuItems.Add(this.menuItemLog);
-            this.menuItem1.Text = "Open File";
+            this.menuItemOpenFile.MenuItems.Add(this.menuItemApp);
+            this.menuItemOpenFile.MenuItems.Add(this.menuItemTable);
+            this.menuItemOpenFile.MenuItems.Add(this.menuItemLog);
+            this.menuItemOpenFile.Text = "Open File";
             // 
             // menuItemApp
             // 
@@ -504,10 +500,10 @@ namespace HHRMobile_000
             this.menuItemLog.Text = "DB Log";
             this.menuItemLog.Click += new EventHandler(this.menuItemLog_Click);
             // 
-            // menuItem2
+            // menuItemAbout
             // 
-            this.menuItem2.Text = "About";
-            this.menuItem2.Click += new EventHandler(this.menuItem2_Click);
+            this.menuItemAbout.Text = "About";
+            this.menuItemAbout.Click += new EventHandler(this.menuItemAbout_Click);
             // 
             // comboBox_COM
             // 
@@ -536,23 +532,23 @@ namespace HHRMobile_000
             this.textBoxApp.TabIndex = 3;
             this.textBoxApp.TabStop = false;
             // 
-            // label1
+            // labelApp
             // 
-            this.label1.Font = new Font("Tahoma", 9F, FontStyle.Bold);
-            this.label1.ForeColor = Color.Green;
-            this.label1.Location = new Point(1, 4);
-            this.label1.Name = "label1";
-            this.label1.Size = new Size(234, 15);
-            this.label1.Text = "Application:";
+            this.labelApp.Font = new Font("Tahoma", 9F, FontStyle.Bold);
+            this.labelApp.ForeColor = Color.Green;
+            this.labelApp.Location = new Point(1, 4);
+            this.labelApp.Name = "labelApp";
+            this.labelApp.Size = new Size(234, 15);
+            this.labelApp.Text = "Application:";
             // 
-            // label2
+            // labelTable
             // 
-            this.label2.Font = new Font("Tahoma", 9F, FontStyle.Bold);
-            this.label2.ForeColor = Color.Green;
-            this.label2.Location = new Point(1, 48);
-            this.label2.Name = "label2";
-            this.label2.Size = new Size(236, 15);
-            this.label2.Text = "DB Table:";
+            this.labelTable.Font = new Font("Tahoma", 9F, FontStyle.Bold);
+            this.labelTable.ForeColor = Color.Green;
+            this.labelTable.Location = new Point(1, 48);
+            this.labelTable.Name = "labelTable";
+            this.labelTable.Size = new Size(236, 15);
+            this.labelTable.Text = "DB Table:";
             // 
             // textBoxTable
             // 
@@ -564,14 +560,14 @@ namespace HHRMobile_000
             this.textBoxTable.TabIndex = 4;
             this.textBoxTable.TabStop = false;
             // 
-            // label3
+            // labelLog
             // 
-            this.label3.Font = new Font("Tahoma", 9F, FontStyle.Bold);
-            this.label3.ForeColor = Color.Green;
-            this.label3.Location = new Point(1, 91);
-            this.label3.Name = "label3";
-            this.label3.Size = new Size(236, 15);
-            this.label3.Text = "DB Log:";
+            this.labelLog.Font = new Font("Tahoma", 9F, FontStyle.Bold);
+            this.labelLog.ForeColor = Color.Green;
+            this.labelLog.Location = new Point(1, 91);
+            this.labelLog.Name = "labelLog";
+            this.labelLog.Size = new Size(236, 15);
+            this.labelLog.Text = "DB Log:";
             // 
             // textBoxLog
             // 
@@ -583,14 +579,14 @@ namespace HHRMobile_000
             this.textBoxLog.TabIndex = 5;
             this.textBoxLog.TabStop = false;
             // 
-            // label4
+            // labelCOM
             // 
-            this.label4.Font = new Font("Tahoma", 9F, FontStyle.Bold);
-            this.label4.ForeColor = Color.Navy;
-            this.label4.Location = new Point(0, 135);
-            this.label4.Name = "label4";
-            this.label4.Size = new Size(98, 16);
-            this.label4.Text = "COM Port:";
+            this.labelCOM.Font = new Font("Tahoma", 9F, FontStyle.Bold);
+            this.labelCOM.ForeColor = Color.Navy;
+            this.labelCOM.Location = new Point(0, 135);
+            this.labelCOM.Name = "labelCOM";
+            this.labelCOM.Size = new Size(98, 16);
+            this.labelCOM.Text = "COM Port:";
             // 
             // buttonSend
             // 
@@ -614,27 +610,27 @@ namespace HHRMobile_000
             this.buttonReceive.Text = "Receive";
             this.buttonReceive.Click += new EventHandler(this.buttonReceive_Click);
             // 
-            // button1
+            // buttonCleanLog
             // 
-            this.button1.BackColor = SystemColors.ActiveCaptionText;
-            this.button1.ForeColor = Color.FromArgb(192, 0, 0);
-            this.button1.Location = new Point(189, 91);
-            this.button1.Name = "button1";
-            this.button1.Size = new Size(48, 16);
-            this.button1.TabIndex = 9;
-            this.button1.Text = "clean";
-            this.button1.Click += new EventHandler(this.button1_Click);
+            this.buttonCleanLog.BackColor = SystemColors.ActiveCaptionText;
+            this.buttonCleanLog.ForeColor = Color.FromArgb(192, 0, 0);
+            this.buttonCleanLog.Location = new Point(189, 91);
+            this.buttonCleanLog.Name = "buttonCleanLog";
+            this.buttonCleanLog.Size = new Size(48, 16);
+            this.buttonCleanLog.TabIndex = 9;
+            this.buttonCleanLog.Text = "clean";
+            this.buttonCleanLog.Click += new EventHandler(this.buttonCleanLog_Click);
             // 
-            // button2
+            // buttonCleanTable
             // 
-            this.button2.BackColor = SystemColors.ActiveCaptionText;
-            this.button2.ForeColor = Color.FromArgb(192, 0, 0);
-            this.button2.Location = new Point(189, 48);
-            this.button2.Name = "button2";
-            this.button2.Size = new Size(48, 16);
-            this.button2.TabIndex = 10;
-            this.button2.Text = "clean";
-            this.button2.Click += new EventHandler(this.button2_Click);
+            this.buttonCleanTable.BackColor = SystemColors.ActiveCaptionText;
+            this.buttonCleanTable.ForeColor = Color.FromArgb(192, 0, 0);
+            this.buttonCleanTable.Location = new Point(189, 48);
+            this.buttonCleanTable.Name = "buttonCleanTable";
+            this.buttonCleanTable.Size = new Size(48, 16);
+            this.buttonCleanTable.TabIndex = 10;
+            this.buttonCleanTable.Text = "clean";
+            this.buttonCleanTable.Click += new EventHandler(this.buttonCleanTable_Click);
             // 
             // labelAdd
             // 
@@ -655,14 +651,14 @@ namespace HHRMobile_000
             this.comboBox_BR.TabIndex = 16;
             this.comboBox_BR.LostFocus += new EventHandler(this.comboBox_BR_LostFocus);
             // 
-            // label5
+            // labelBR
             // 
-            this.label5.Font = new Font("Tahoma", 9F, FontStyle.Bold);
-            this.label5.ForeColor = Color.Navy;
-            this.label5.Location = new Point(123, 135);
-            this.label5.Name = "label5";
-            this.label5.Size = new Size(98, 16);
-            this.label5.Text = "Baud rate:";
+            this.labelBR.Font = new Font("Tahoma", 9F, FontStyle.Bold);
+            this.labelBR.ForeColor = Color.Navy;
+            this.labelBR.Location = new Point(123, 135);
+            this.labelBR.Name = "labelBR";
+            this.labelBR.Size = new Size(98, 16);
+            this.labelBR.Text = "Baud rate:";
             // 
             // FormMy
             // 
@@ -670,19 +666,19 @@ namespace HHRMobile_000
             this.AutoScaleMode = AutoScaleMode.Dpi;
             this.AutoScroll = true;
             this.ClientSize = new Size(240, 268);
-            this.Controls.Add(this.label5);
+            this.Controls.Add(this.labelBR);
             this.Controls.Add(this.comboBox_BR);
             this.Controls.Add(this.labelAdd);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.buttonCleanTable);
+            this.Controls.Add(this.buttonCleanLog);
             this.Controls.Add(this.buttonReceive);
             this.Controls.Add(this.buttonSend);
-            this.Controls.Add(this.label4);
-            this.Controls.Add(this.label3);
+            this.Controls.Add(this.labelCOM);
+            this.Controls.Add(this.labelLog);
             this.Controls.Add(this.textBoxLog);
-            this.Controls.Add(this.label2);
+            this.Controls.Add(this.labelTable);
             this.Controls.Add(this.textBoxTable);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.labelApp);
             this.Controls.Add(this.textBoxApp);
             this.Controls.Add(this.progressBar1);
             this.Controls.Add(this.comboBox_COM);
@@ -702,23 +698,23 @@ namespace HHRMobile_000
         private ComboBox comboBox_COM;
         private ProgressBar progressBar1;
         private TextBox textBoxApp;
-        private Label label1;
-        private Label label2;
+        private Label labelApp;
+        private Label labelTable;
         private TextBox textBoxTable;
-        private Label label3;
+        private Label labelLog;
         private TextBox textBoxLog;
-        private Label label4;
-        private MenuItem menuItem1;
+        private Label labelCOM;
+        private MenuItem menuItemOpenFile;
         private MenuItem menuItemApp;
         private MenuItem menuItemTable;
         private MenuItem menuItemLog;
         private Button buttonSend;
         private Button buttonReceive;
-        private Button button1;
-        private Button button2;
+        private Button buttonCleanLog;
+        private Button buttonCleanTable;
         private Label labelAdd;
         private ComboBox comboBox_BR;
-        private Label label5;
-        private MenuItem menuItem2;
+        private Label labelBR;
+        private MenuItem menuItemAbout;
     }
 }

@@ -29,7 +29,7 @@ namespace HHRMobile_000.Tests
                     Assert.Equal("/data/log.txt", form.stLog);
 
                     form.Show();
-                    var clean = (Button)typeof(FormMy).GetField("button2", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    var clean = (Button)typeof(FormMy).GetField("buttonCleanTable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                     clean.PerformClick();
 
                     Assert.True(string.IsNullOrEmpty(form.stTable));
